@@ -20,7 +20,7 @@ public sealed class Plugin : BasePlugin
 {
     private const string Guid = "com.dev.lorrinex.brewinghub";
     private const string Version = "0.2.1";
-    private const string StackingGuid = "com.dev.lorrinex.stacking";
+    internal const string StackingGuid = "com.dev.lorrinex.stacking";
 
     public override void Load()
     {

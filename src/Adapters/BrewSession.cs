@@ -374,6 +374,12 @@ namespace BrewingHub.Adapters
             // sent.
             BrewRead read = _readScreen(isOpen);
 
+            // An open screen that cannot brew says why on the page's status line.
+            if (isOpen && read is BrewRead.NotReady notReady)
+            {
+                _page.Status(Texts.NotReady.Say(IsChinese, notReady.Reason), ToastKind.Warning);
+            }
+
             if (read is BrewRead.NoGame)
             {
                 // With no game, every per-barrel memory is dropped, so marks and strengths do not

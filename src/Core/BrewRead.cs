@@ -1,8 +1,6 @@
 /*
  * Models a state read as one of three nested outcomes.
  */
-using BrewingHub.Dashboard;
-
 namespace BrewingHub.Core;
 
 public abstract record BrewRead

@@ -69,24 +69,24 @@ public static class BrewWarmUp
         // Inputs run 0, 1 and 2, and only non-null plans count, so plans ends between 0 and 3.
         for (int inputs = 0; inputs < 3; inputs++)
         {
-            if (Planner.For(rules, available, inputs, spoilingFirst: true, canSplit: true) is not null)
+            if (Planner.For(rules, available, inputs, isSpoilingFirst: true, canSplit: true) is not null)
                 plans++;
         }
 
         int nudges = Nudges.For(
-            rules, mix, held, spares, spoilingFirst: true, canSplit: true).Count;
+            rules, mix, held, spares, isSpoilingFirst: true, canSplit: true).Count;
 
         // Both feed paths.
         var sent = new List<string>();
         string catalogJson = "";
         var feed = new StateFeed(
-            send: json =>
+            sendCatalog: json =>
             {
                 sent.Add(json);
                 catalogJson = json;
                 return true;
             },
-            feedLive: _ => { sent.Add(""); return true; });
+            sendState: _ => { sent.Add(""); return true; });
 
         // The same cellar goes twice, then a copy with CanSplit and IsSpoilingFirst off, then
         // null.
@@ -131,7 +131,7 @@ public static class BrewWarmUp
         {
             [Berry] = new Ingredient(Berry, "Berry", "Res/Icon/berry.png", 10, 6, false, LifeHours: 72),
             [Mushroom] = new Ingredient(Mushroom, "Mushroom", null, 10, 2, false, LifeHours: 48),
-            [Potato] = new Ingredient(Potato, "Potato", null, 20, -4, true),
+            [Potato] = new Ingredient(Potato, "Potato", null, 20, -4, true, LifeHours: null),
         };
         // Only Beer has a use and a nonzero ask count, so one drink takes the uses path.
         var drinks = new Drink[]

@@ -22,6 +22,18 @@ public sealed record Stack(long InstanceId, int ItemId, int Count, long OwnerId,
 }
 
 /// <summary>
+/// Where a barrel stands, as the game numbers it: 0 idle (also called empty), 1 brewing, 2 done.
+/// </summary>
+public enum BarrelState
+{
+    Idle = 0,
+    /// <summary>The same state as Idle: nothing brewing and nothing to collect.</summary>
+    Empty = 0,
+    Brewing = 1,
+    Done = 2,
+}
+
+/// <summary>
 /// A barrel and the one result queued in it.
 /// </summary>
 /// <param name="ResultItemId">What it becomes.</param>

@@ -1,0 +1,31 @@
+/*
+ * Stand-in for the stacking plug-in, which Brewing Hub uses when it is loaded: it moves one unit
+ * of a stack to another owner. The unit leaves under the stack's own id and the rest stays with
+ * the source under a new id.
+ */
+using BepInEx;
+using BepInEx.Unity.IL2CPP;
+using GameCore.HotUpdate;
+using GameCore.HotUpdate.Battle.Logic;
+
+namespace Stacking;
+
+[BepInPlugin("com.dev.lorrinex.stacking", "Stacking", "1.0.0")]
+public sealed class StackingPlugin : BasePlugin
+{
+    public override void Load()
+    {
+    }
+
+    /// <summary>Moves one unit of a stack of two or more; false when the stack is not the source's or holds one.</summary>
+    public bool MoveOne(long instanceId, long fromOwnerId, long toOwnerId)
+    {
+        var items = GameSingleton.Existing<BattleLogicWorld>()?._ItemManager;
+        var item = items?.GetItemData(instanceId);
+        if (items == null || item == null || item.OwnerId != fromOwnerId || item.ItemCount < 2) return false;
+        var rest = items.Create(item.ItemConfigId, item.ItemCount - 1, fromOwnerId);
+        (rest._StartTime_k__BackingField, rest._TimeLeft_k__BackingField) = (item._StartTime_k__BackingField, item._TimeLeft_k__BackingField);
+        (item._ItemCount_k__BackingField, item._OwnerId_k__BackingField) = (1, toOwnerId);
+        return true;
+    }
+}
