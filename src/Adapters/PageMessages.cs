@@ -15,7 +15,9 @@ namespace BrewingHub.Adapters;
 /// </summary>
 internal static class PageMessages
 {
+    /// <summary>Commands parsed on the page's thread, taken on the frame thread.</summary>
     private static readonly ConcurrentQueue<PageCommand> Queue = new();
+    /// <summary>The plug-in's log, for messages that do not parse.</summary>
     private static Action<string> _log = _ => { };
 
     /// <summary>Hooks the page's message method; a failure is logged as a hook failure.</summary>

@@ -11,6 +11,7 @@ namespace BrewingHub.Adapters;
 /// </summary>
 internal sealed class WebKeyboard
 {
+    /// <summary>Whether this page holds the keys now.</summary>
     private bool _isClaimed;
 
     /// <summary>While claimed, the game's keys do not act on what is typed.</summary>

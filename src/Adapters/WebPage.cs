@@ -23,12 +23,15 @@ internal sealed class WebPage
 
     private static readonly string PageScript = ReadScript();
 
+    /// <summary>The plug-in's log.</summary>
     private readonly Action<string> _log;
     /// <summary>The page load the script was run on, as the screen's pointer and load count.</summary>
     private (nint Screen, int Load)? _scriptOn;
     /// <summary>The page load and language the words were run on; null makes the next check send them.</summary>
     private (nint Screen, int Load, bool IsChinese)? _wordsOn;
+    /// <summary>The UI size last applied to the page.</summary>
     private float _sizeOn;
+    /// <summary>When KeepInstalled looks next.</summary>
     private float _nextCheckAt;
 
     public WebPage(Action<string> log)
@@ -74,6 +77,7 @@ internal sealed class WebPage
     public void Toast(string text, ToastKind kind) =>
         ExiledToolkit.Toast.Show(Texts.ToastSource.Pick(GameLanguage.IsChinese()), text, kind);
 
+    /// <summary>Calls one of the script's functions; false when the page or its script is not there.</summary>
     private bool Call(string function, string arguments)
     {
         if (Screen() is not { } screen || !IsInstalled(screen)) return false;
@@ -81,8 +85,10 @@ internal sealed class WebPage
         return true;
     }
 
+    /// <summary>Whether the script was run on this load of the page.</summary>
     private bool IsInstalled(WebUI_Brew screen) => _scriptOn == (screen.Pointer, screen.PageLoadId);
 
+    /// <summary>Runs the words in the game's language on the page.</summary>
     private void SendWords(WebUI_Brew screen)
     {
         var isChinese = GameLanguage.IsChinese();
@@ -90,6 +96,7 @@ internal sealed class WebPage
         _wordsOn = (screen.Pointer, screen.PageLoadId, isChinese);
     }
 
+    /// <summary>Applies the UI size setting to the page.</summary>
     private void SendSize(WebUI_Brew screen)
     {
         _sizeOn = OptionalUiSize.Size;
@@ -100,6 +107,7 @@ internal sealed class WebPage
     private static WebUI_Brew? Screen() =>
         GameSingleton.Existing<ReduxUISystem>()?.GetUI(Il2CppType.Of<WebUI_Brew>())?.TryCast<WebUI_Brew>();
 
+    /// <summary>The page script, from the embedded resource.</summary>
     private static string ReadScript()
     {
         using var stream = typeof(WebPage).Assembly.GetManifestResourceStream("BrewingHub.brewing-hub.js")!;

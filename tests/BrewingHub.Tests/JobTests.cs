@@ -37,6 +37,9 @@ public sealed class JobTests
         Assert.Equal(["words", "script", "size", "catalog", "brew"], play.Page.Select(call => call.Function).Distinct());
         Assert.Equal("700", play.State.GetProperty("barrel").GetProperty("id").GetString());
         Assert.Equal(3, play.State.GetProperty("barrels").GetArrayLength());
+        Assert.False(play.State.GetProperty("canSplit").GetBoolean());
+        // The potato's icon is named without its folder; the web icon scan finds it.
+        Assert.Contains("\"name\":\"Potato\",\"icon\":\"Res/Icon/potato.png\"", play.Last("catalog"));
         // The stove's berries are set apart, so only the bag's count.
         Assert.Equal(12, play.State.GetProperty("have").GetProperty("101").GetInt32());
         play.World.Close();
@@ -92,6 +95,7 @@ public sealed class JobTests
         play.Post("add|103");
         Assert.Equal("\"Added Potato from Bag.\",\"Normal\"", play.Last("status"));
         Assert.Equal((1, 5), (play.Count(Oak, Potato), play.Count(Role, Potato)));
+        Assert.True(play.State.GetProperty("canSplit").GetBoolean());
         play.Post("add|50001");
         Assert.Equal("\"No fresh Berry Pie left.\",\"Normal\"", play.Last("status"));
     }

@@ -64,9 +64,7 @@ public class BrewMathTests
         Assert.Equal(7, brew.Wasted, 9);
         Assert.Equal(3, brew.NextBottle, 9);
 
-        Brew low = BrewMath.Of(_rules, new Mix(5, 0, 1));
-        Assert.Equal(0, low.Wasted);
-        Assert.Equal(15, low.NextBottle, 9);
+        Assert.Equal(0, BrewMath.Of(_rules with { MinSatiety = 30 }, new Mix(27, 0, 3)).Wasted);
 
         Brew full = BrewMath.Of(_rules, new Mix(56, 0, 6));
         Assert.Equal(6, full.Wasted, 9);
@@ -79,7 +77,7 @@ public class BrewMathTests
     {
         Assert.Equal(4, BrewMath.PerBottle(_rules, 3));
         Assert.Equal(4, BrewMath.PerBottle(_rules, 2.5));
-        Assert.Equal(1, BrewMath.PerBottle(_rules, 50));
+        Assert.Equal(1, BrewMath.PerBottle(_rules, 1e12));
         Assert.Equal(0, BrewMath.PerBottle(_rules, 0));
     }
 

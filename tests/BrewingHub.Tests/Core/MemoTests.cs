@@ -33,11 +33,13 @@ public class MemoTests
     [Fact]
     public void StackMemo_FindUpdates()
     {
-        var memo = new StackMemo();
-        memo.Keep(10, 0, 1, _stack);
-        Stack moved = _stack with { Count = 9, OwnerId = 2, Place = "box", HoursLeft = 3 };
-
-        Assert.Equal(moved, Find(memo, moved));
+        foreach (Stack moved in new[] { _stack with { Count = 9 }, _stack with { OwnerId = 2 },
+                     _stack with { Place = "box" }, _stack with { HoursLeft = 3 } })
+        {
+            var memo = new StackMemo();
+            memo.Keep(10, 0, 1, _stack);
+            Assert.Equal(moved, Find(memo, moved));
+        }
     }
 
     /// <summary>A stack not seen in a sweep is dropped when it ends; Forget drops everything.</summary>

@@ -1,5 +1,6 @@
 /*
- * PageCommand.Parse: each verb the page may send, and the shapes it must refuse.
+ * PageCommand.Parse: each verb the page may send, once, and the shapes it must refuse:
+ * foreign or miscased prefixes, wrong field counts, bad numbers and bad switches.
  */
 using BrewingHub.Core;
 using Xunit;

@@ -16,7 +16,7 @@ public class PlannerTests
     private static Stack Of(long id, int count, double sat, double mood, double? hoursLeft = null) =>
         new(id, (int)id, count, 1, "bag", hoursLeft, sat, mood);
 
-    /// <summary>A startable mix of another tier is no plan, and neither is one that cannot start.</summary>
+    /// <summary>A startable mix of another tier is no plan, nor one that cannot start; richer stacks are passed over.</summary>
     [Fact]
     public void For_OnlyExactTierThatStarts()
     {
@@ -28,6 +28,9 @@ public class PlannerTests
         Assert.Equal(2, plan.Brew.Tier);
         Assert.Null(Planner.For(easy, pool, 1, true, false));
         Assert.Null(Planner.For(_rules, pool, 2, true, false));
+
+        Stack rich = Of(2, 1, 10, 30, 1), plain = Of(3, 1, 10, 15);
+        Assert.Equal(plain, Assert.Single(Planner.For(_rules, new[] { rich, plain }, 1, true, false)!.Takes).Stack);
     }
 
     /// <summary>Spoiling-first takes the soonest to spoil, freshest-first the never-spoiling; ties go to more satiety.</summary>

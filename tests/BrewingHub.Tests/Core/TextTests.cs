@@ -27,7 +27,7 @@ public class TextTests
     public void IconIndex_ResolveNothing()
     {
         Assert.Null(_icons.Resolve(""));
-        Assert.Null(_icons.Resolve("  "));
+        Assert.Null(IconIndex.Build(new[] { " .png" }).Resolve(" "));
         Assert.Null(_icons.Resolve("plum"));
         Assert.Null(IconIndex.Empty.Resolve("berry"));
     }
