@@ -11,16 +11,17 @@ using UnityEngine;
 
 namespace BepInEx
 {
-    /// <summary>Names a plug-in: its GUID, display name and version.</summary>
+    /// <summary>Names a plug-in: its GUID, display name and version; the version is not kept.</summary>
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class BepInPlugin(string guid, string name, string version) : Attribute
+    public sealed class BepInPlugin : Attribute
     {
-        public string GUID { get; } = guid;
-        public string Name { get; } = name;
-        public string Version { get; } = version;
+        public BepInPlugin(string guid, string name, string version) => (GUID, Name) = (guid, name);
+
+        public string GUID { get; }
+        public string Name { get; }
     }
 
-    /// <summary>Another plug-in this one needs, or only uses when it is there.</summary>
+    /// <summary>Another plug-in this one needs, or only uses when it is there; nothing is checked or kept.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class BepInDependency : Attribute
     {
@@ -28,18 +29,11 @@ namespace BepInEx
 
         public BepInDependency(string guid, string minimumVersion)
         {
-            DependencyGUID = guid;
-            Flags = DependencyFlags.HardDependency;
         }
 
         public BepInDependency(string guid, DependencyFlags flags = DependencyFlags.HardDependency)
         {
-            DependencyGUID = guid;
-            Flags = flags;
         }
-
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
     }
 
     /// <summary>Where BepInEx lives; the host sets it.</summary>
@@ -48,10 +42,9 @@ namespace BepInEx
         public static string BepInExRootPath { get; set; } = "BepInEx";
     }
 
-    /// <summary>A loaded plug-in: its attribute and its instance.</summary>
+    /// <summary>A loaded plug-in: its instance.</summary>
     public sealed class PluginInfo
     {
-        public BepInPlugin Metadata { get; init; } = null!;
         public object Instance { get; init; } = null!;
     }
 }
@@ -94,7 +87,7 @@ namespace BepInEx.Unity.IL2CPP
         {
             var plugin = (BasePlugin)Activator.CreateInstance(type)!;
             var metadata = type.GetCustomAttribute<BepInPlugin>()!;
-            Plugins[metadata.GUID] = new PluginInfo { Metadata = metadata, Instance = plugin };
+            Plugins[metadata.GUID] = new PluginInfo { Instance = plugin };
             plugin.Load();
             return plugin;
         }
@@ -121,21 +114,18 @@ namespace BepInEx.Configuration
     {
     }
 
-    /// <summary>A setting's description, allowed values and tags.</summary>
-    public sealed class ConfigDescription(string description, AcceptableValueBase? acceptableValues = null, params object[] tags)
+    /// <summary>A setting's description, allowed values and tags; none of them is kept.</summary>
+    public sealed class ConfigDescription
     {
-        public string Description { get; } = description;
-        public AcceptableValueBase? AcceptableValues { get; } = acceptableValues;
-        public object[] Tags { get; } = tags;
+        public ConfigDescription(string description, AcceptableValueBase? acceptableValues = null, params object[] tags)
+        {
+        }
     }
 
     /// <summary>One setting, untyped.</summary>
-    public abstract class ConfigEntryBase(string section, string key, Type settingType, ConfigDescription description)
+    public abstract class ConfigEntryBase(Type settingType)
     {
-        public string Section { get; } = section;
-        public string Key { get; } = key;
         public Type SettingType { get; } = settingType;
-        public ConfigDescription Description { get; } = description;
 
         /// <summary>Raised after the value changed.</summary>
         public event EventHandler? SettingChanged;
@@ -146,8 +136,7 @@ namespace BepInEx.Configuration
     }
 
     /// <summary>One typed setting.</summary>
-    public sealed class ConfigEntry<T>(string section, string key, T value, ConfigDescription description)
-        : ConfigEntryBase(section, key, typeof(T), description)
+    public sealed class ConfigEntry<T>(T value) : ConfigEntryBase(typeof(T))
     {
         private T _value = value;
 
@@ -182,7 +171,7 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description)
         {
             if (_entries.TryGetValue((section, key), out var bound)) return (ConfigEntry<T>)bound;
-            var entry = new ConfigEntry<T>(section, key, defaultValue, description);
+            var entry = new ConfigEntry<T>(defaultValue);
             _entries[(section, key)] = entry;
             return entry;
         }

@@ -1,8 +1,9 @@
 /*
  * Stand-in for the game's config side (GameCore.HotUpdate): the config manager with its item,
  * recipe, production, relief request, furniture and global setting tables, text lookup in the
- * current language, the singletons, the map and the neighbour and value helpers. The tables are
- * filled from a world file by StandIn.World.
+ * current language, the language manager, the input switch held while a text field is typed into,
+ * the singletons, the map and the neighbour and value helpers. The tables are filled from a world
+ * file by StandIn.World.
  */
 using GameCore.HotUpdate.Battle.Logic;
 using Il2CppInterop.Runtime.InteropTypes;
@@ -18,12 +19,8 @@ public static class GameSingleton
     /// <summary>The instance of T, or null while there is none.</summary>
     public static T? Existing<T>() where T : class => Instances.TryGetValue(typeof(T), out var found) ? (T)found : null;
 
-    /// <summary>Sets or, with null, removes the instance of T.</summary>
-    public static void Set<T>(T? instance) where T : class
-    {
-        if (instance == null) Instances.Remove(typeof(T));
-        else Instances[typeof(T)] = instance;
-    }
+    /// <summary>Sets the instance of T.</summary>
+    public static void Set<T>(T instance) where T : class => Instances[typeof(T)] = instance;
 }
 
 /// <summary>The language the game shows.</summary>

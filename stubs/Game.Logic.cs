@@ -27,7 +27,7 @@ public sealed class GameTimeManager : Il2CppObjectBase
 {
     internal int Hour;
 
-    public WorldStateType WorldStateType { get; internal set; } = WorldStateType.Running;
+    public WorldStateType WorldStateType { get; set; } = WorldStateType.Running;
 
     public int GetHour() => Hour;
 }

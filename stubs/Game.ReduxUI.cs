@@ -65,8 +65,8 @@ public sealed class WebUI_Brew : Il2CppObjectBase
 /// <summary>Asks the brewing screen to show the bag again.</summary>
 public static class Ac_Brew_RefreshBag
 {
-    /// <summary>How many times it was asked.</summary>
-    public static int Sent { get; private set; }
-
-    public static void SendAction() => Sent++;
+    /// <summary>Asks; the bag on screen is not modelled, so nothing changes.</summary>
+    public static void SendAction()
+    {
+    }
 }

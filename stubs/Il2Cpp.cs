@@ -42,10 +42,6 @@ namespace Il2CppSystem.Collections.Generic
     /// <summary>The game's list.</summary>
     public class List<T> : System.Collections.Generic.List<T>
     {
-        public List()
-        {
-        }
-
         public List(System.Collections.Generic.IEnumerable<T> items) : base(items)
         {
         }

@@ -26,8 +26,6 @@ public sealed class World
 
     public ItemManager Items => _world._ItemManager!;
 
-    public AgentManager Agents => _world._AgentManager!;
-
     /// <summary>Reads a world file and makes it the game's world; its Web folder becomes the web root.</summary>
     public static World Load(string path)
     {
@@ -118,7 +116,7 @@ public sealed class World
     {
         var time = _world._GameTimeManager!;
         time.Hour += hours;
-        foreach (var agent in Agents.Agents)
+        foreach (var agent in _world._AgentManager!.Agents)
             if (AgentTools.GetAgentComponent<BrewComponent>(agent) is { State: 1 } brew && brew.EndHour <= time.Hour)
                 brew.State = 2;
     }

@@ -626,6 +626,7 @@ internal sealed partial class GameBrewing : IBrewGame
         _stacks.Forget();
         _storageStock.Clear();
         _barrelIds.Clear();
+        _barrelsFor = 0;
         _fullReads.Forget();
         _places = null;
         _rules = null;

@@ -1,9 +1,10 @@
 /*
  * Puts the brewing page into the game's brewing screen and talks to it: the words in the game's
  * language and the page script (an embedded resource) are run on the screen's web page, then the
- * catalogue, the state and the status line are handed to the script's functions. A few times a
- * second it checks that the page still holds them (a reopened or reloaded screen, a language
- * switch, a new UI size) and puts back what is missing. Toasts go through ExiledToolkit.
+ * catalogue, the state and the status line are handed to the script's functions; a page that has
+ * lost the script posts noscript instead. A few times a second it checks that the page still holds
+ * them (a reopened or reloaded screen, a language switch, a new UI size) and puts back what is
+ * missing. Toasts go through ExiledToolkit.
  */
 using BrewingHub.Core;
 using ExiledToolkit;
@@ -22,6 +23,8 @@ internal sealed class WebPage
     private const float CheckSeconds = 0.25f;
 
     private static readonly string PageScript = ReadScript();
+    /// <summary>The message that asks the plug-in to install the script again, as a JavaScript literal.</summary>
+    private static readonly string NoScript = JsText.Literal(PageCommand.Prefix + "noscript");
 
     /// <summary>The plug-in's log.</summary>
     private readonly Action<string> _log;
@@ -81,7 +84,7 @@ internal sealed class WebPage
     private bool Call(string function, string arguments)
     {
         if (Screen() is not { } screen || !IsInstalled(screen)) return false;
-        screen.ExecuteJs($"window.__slbrewinghub&&__slbrewinghub.{function}({arguments})");
+        screen.ExecuteJs(ScriptCall(function, arguments));
         return true;
     }
 
@@ -100,8 +103,12 @@ internal sealed class WebPage
     private void SendSize(WebUI_Brew screen)
     {
         _sizeOn = OptionalUiSize.Size;
-        screen.ExecuteJs(FormattableString.Invariant($"window.__slbrewinghub&&__slbrewinghub.size({_sizeOn})"));
+        screen.ExecuteJs(ScriptCall("size", FormattableString.Invariant($"{_sizeOn}")));
     }
+
+    /// <summary>A call of one of the script's functions; a page that has lost the script posts noscript instead.</summary>
+    private static string ScriptCall(string function, string arguments) =>
+        $"window.__slbrewinghub?__slbrewinghub.{function}({arguments}):window.GameWeb.postMessage({NoScript})";
 
     /// <summary>The brewing screen once the game has made it, open or closed.</summary>
     private static WebUI_Brew? Screen() =>

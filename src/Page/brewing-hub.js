@@ -88,6 +88,12 @@
   // The catalogue's drink of a tier, if any.
   const drinkOf = (tier) => (cat.drinks || []).find((d) => d.tier === tier);
 
+  // Whether the open barrel takes food: idle and not locked, as the plug-in asks before a move.
+  function canFill(s) {
+    const b = s.barrel || {};
+    return b.state === 0 && !b.locked;
+  }
+
   // The first letter of a name, in place of an icon.
   function letter(text) {
     return put(null, 'span', 'ic', (Array.from(text.replace(/^#/, ''))[0] || '?').toUpperCase());
@@ -174,18 +180,18 @@
   function drawHead(s, p) {
     p.textContent = '';
     const b = s.barrel || {}, m = s.mix || {}, c = s.contents || [], r = s.rules || {};
-    const row = (s.barrels || []).find((x) => x.open) || {};
+    const row = (s.barrels || []).find((x) => x.open) || {}, fill = canFill(s);
     const box = put(p, 'div', 'box');
     if (row.name) put(box, 'div', 'm', row.name);
-    if (!m.count) put(box, 'div', 'm', w('addFood'));
+    if (b.state === 1) put(box, 'div', 'm', w('readyIn', hrs(row.remain)));
+    else if (b.state === 2) put(box, 'div', 'ok', w('ready'));
+    else if (!m.count) put(box, 'div', 'm', w('addFood'));
     else {
       tierHead(box, m.tier);
       put(box, 'div', '', [w('quality') + ' ' + f(m.q), w('satiety') + ' ' + f(m.sat),
         w('morale') + ' ' + f(m.mood), w('bottles', m.bottles)].join(' · '));
       const notes = [];
-      if (b.state === 1) notes.push(w('readyIn', hrs(row.remain)));
-      else if (b.state === 2) notes.push(w('ready'));
-      else if (!m.canStart) notes.push(w('tooLittle', f(r.min)));
+      if (!m.canStart) notes.push(w('tooLittle', f(r.min)));
       else {
         notes.push(w('startNow', hrs(m.hours)));
         if (m.wasted > 0) notes.push(w('wasted', f(m.wasted)));
@@ -196,7 +202,8 @@
     if (c.length) {
       const list = put(box, 'div');
       c.forEach((x) => {
-        const chip = item(list, x.id, ' x' + x.n, 'chip click');
+        const chip = item(list, x.id, ' x' + x.n, fill ? 'chip click' : 'chip');
+        if (!fill) return;
         chip.title = w('toBag');
         chip.onclick = () => post('remove|' + x.id);
       });
@@ -209,7 +216,7 @@
       line.onclick = () => post((add ? 'add|' : 'remove|') + n.id);
     });
     const bar = put(box, 'div');
-    if (c.length && b.state === 0) btn(bar, w('empty'), 'empty');
+    if (c.length && fill) btn(bar, w('empty'), 'empty');
     if (b.state === 2) {
       btn(bar, w('collect'), 'collect|' + b.id);
       btn(bar, w('again'), 'collectagain');
@@ -231,7 +238,7 @@
         item(line, k.id, ' x' + k.n + (k.urgent ? ' (!)' : ''));
         put(line, 'span', 'm', ' · ' + k.where);
       });
-      btn(box, w('load'), 'load|' + t);
+      if (canFill(s)) btn(box, w('load'), 'load|' + t);
     }
     put(p, 'p', 'm', w('nowNote') + ' ' + w(s.spoilingFirst ? 'spoilFirst' : 'freshFirst'));
     put(p, 'p', 'm', w('loadNote'));
@@ -266,15 +273,15 @@
     const have = s.have || {}, reach = s.reach || {}, all = cat.ings || [], q = look.trim().toLowerCase();
     const list = all.filter((g) => (!opt.rawOnly || !g.dish) && (!opt.haveOnly || have[g.id] > 0)
       && (!q || String(g.name).toLowerCase().includes(q)));
-    const table = put(p, 'table'), hr = put(table, 'tr'), tierWord = w('tier' + s.reachTier);
+    const table = put(p, 'table'), hr = put(table, 'tr'), tierWord = w('tier' + s.reachTier), fill = canFill(s);
     ['colIng', 'colSat', 'colMood', 'colQual', 'colHave'].forEach((k) => put(hr, 'th', '', w(k)));
     put(hr, 'th', '', w(s.reachKeeps ? 'colKeeps' : 'colTo', tierWord));
     list.forEach((g) => {
-      const tr = put(table, 'tr', 'click');
+      const tr = put(table, 'tr', fill ? 'click' : '');
       item(put(tr, 'td'), g.id, '');
       [f(g.sat), f(g.mood), g.sat > 0 ? f(g.mood / g.sat) : '-', have[g.id] || '',
         reach[g.id] != null ? reach[g.id] : ''].forEach((v) => put(tr, 'td', '', v));
-      tr.onclick = () => post('add|' + g.id);
+      if (fill) tr.onclick = () => post('add|' + g.id);
     });
     put(p, 'p', 'm', w('ingsNote', list.length, all.length));
   }

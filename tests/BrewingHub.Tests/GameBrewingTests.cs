@@ -1,8 +1,12 @@
 /*
  * GameBrewing's unit moves over the game stand-in: split one unit at a time when the stacking
- * plug-in is loaded, whole stacks when it is not, and the refusals of each.
+ * plug-in is loaded, whole stacks when it is not, and the refusals of each; barrels read again after
+ * the world has loaded.
  */
 using BrewingHub.Adapters;
+using BrewingHub.Core;
+using GameCore.HotUpdate;
+using GameCore.HotUpdate.Battle.Logic;
 using static BrewingHub.Tests.Play;
 
 namespace BrewingHub.Tests;
@@ -37,5 +41,19 @@ public sealed class GameBrewingTests
         Assert.Equal(0, game.MoveUnits(StackOf(Berry), Role, CellarBarrel, 12));
         Assert.Contains(_log, line => line.StartsWith("the game did not move stack"));
         Assert.Equal(12, play.Count(Role, Berry));
+    }
+
+    /// <summary>After a loading spell the same game is back, and the next read finds its barrels again.</summary>
+    [Fact]
+    public void ReadFindsBarrelsAfterLoading()
+    {
+        using var play = new Play();
+        var game = new GameBrewing(_log.Add);
+        Assert.Equal(3, Assert.IsType<BrewRead.Ready>(game.Read()).Cellar.Barrels.Count);
+        var time = GameSingleton.Existing<BattleLogicWorld>()!._GameTimeManager!;
+        time.WorldStateType = WorldStateType.Loading;
+        Assert.IsType<BrewRead.NoGame>(game.Read());
+        time.WorldStateType = WorldStateType.Running;
+        Assert.Equal(3, Assert.IsType<BrewRead.Ready>(game.Read()).Cellar.Barrels.Count);
     }
 }

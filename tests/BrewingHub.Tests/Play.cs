@@ -26,7 +26,7 @@ internal sealed class Play : IDisposable
     public const long Oak = 700, CellarBarrel = 701, Old = 702, Pantry = 800, Rack = 801, Stove = 802;
     public const int Berry = 101, Wheat = 102, Potato = 103, Mushroom = 104, Honey = 105, Beer = 202, Wine = 203;
 
-    private static readonly Regex Call = new(@"^window\.__slbrewinghub&&__slbrewinghub\.(\w+)\((.*)\)$", RegexOptions.Singleline);
+    private static readonly Regex Call = new(@"^window\.__slbrewinghub\?__slbrewinghub\.(\w+)\((.*)\):window\.GameWeb\.postMessage\(""slmod\|brewinghub\|noscript""\)$", RegexOptions.Singleline);
     private readonly StringWriter _log = new();
     private readonly TextWriter _console = Console.Out;
 
