@@ -62,7 +62,11 @@ public static class BrewRun
         {
             // EmptyAll reports false if any stack was refused. Load stops there, and whatever did
             // move stays on the shelves.
-            if (!EmptyAll(game, cellar.RoleId, barrel))
+            var cleared = EmptyAll(game, cellar.RoleId, barrel);
+            // Called before any refusal below, because each of them leaves the barrel emptied in
+            // part or in full.
+            game.Changed(furnitureId);
+            if (!cleared)
             {
                 return new Pressed(false, Texts.EmptyRefused.Pick(isChinese));
             }

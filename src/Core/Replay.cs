@@ -143,6 +143,8 @@ public sealed class StateFeed
     public void Send(Cellar? cellar, BrewExtras? extras)
     {
         if (cellar is null) { SendHidden(); return; }
+        // No extras read as BrewExtras.None: no barrel marked, spoiling-first on.
+        extras ??= BrewExtras.None;
 
         ulong print = StatePrint.Of(cellar, extras);
         // The catalogue is compared by reference, so an equal but newly built catalogue is still

@@ -51,7 +51,7 @@ public class FeedTests
         Assert.NotEqual(print, StatePrint.OfHeld(new[] { Of(1, 4), Of(2, 3, 7) }, 1, open));
     }
 
-    /// <summary>State goes only on change; the catalogue once, then again only as a new object.</summary>
+    /// <summary>State goes only on change, null extras reading as None; the catalogue once, then again only as a new object.</summary>
     [Fact]
     public void Send_OnlyOnChange()
     {
@@ -60,6 +60,8 @@ public class FeedTests
 
         feed.Send(CellarOf(catalog), BrewExtras.None);
         feed.Send(CellarOf(catalog), BrewExtras.None);
+        Assert.Single(_states);
+        feed.Send(CellarOf(catalog), null);
         Assert.Single(_states);
         feed.Send(CellarOf(catalog, 4), BrewExtras.None);
         Assert.Equal(2, _states.Count);
