@@ -6,15 +6,13 @@
  */
 using GameCore.HotUpdate;
 using GameCore.HotUpdate.Battle.Logic;
-using Il2Agent = GameCore.HotUpdate.Battle.Logic.AgentManager;
-using GameConfig = GameCore.HotUpdate.ConfigManager;
 
 namespace BrewingHub.Adapters;
 
 internal sealed partial class GameBrewing
 {
     /// <summary>The food row for a config id: whether it brews, and whether it spoils (a Life above 0).</summary>
-    private Row RowOf(GameConfig config, int configId)
+    private Row RowOf(ConfigManager config, int configId)
     {
         // A new config object makes every cached row stale.
         if (config.Pointer != _rowsFor)
@@ -31,7 +29,7 @@ internal sealed partial class GameBrewing
     }
 
     /// <summary>The home's brewing barrels as furniture, in the order the agents hold them.</summary>
-    private List<Furniture> BarrelFurnitures(Il2Agent agents, long? open, float now)
+    private List<Furniture> BarrelFurnitures(AgentManager agents, long? open, float now)
     {
         if (agents.Pointer != _barrelsFor || now - _barrelsScannedAt >= BarrelRescanSeconds
             || (open is { } openId && !_barrelIds.Contains(openId)))

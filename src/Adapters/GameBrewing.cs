@@ -17,9 +17,6 @@ using GameCore.HotUpdate.Battle.Logic;
 using GameCore.HotUpdate.ReduxUI;
 using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes;
-using Il2Agent = GameCore.HotUpdate.Battle.Logic.AgentManager;
-using GameConfig = GameCore.HotUpdate.ConfigManager;
-using GameItem = GameCore.HotUpdate.Battle.Logic.Furniture;
 
 namespace BrewingHub.Adapters;
 
@@ -66,7 +63,7 @@ internal sealed partial class GameBrewing : IBrewGame
         /// <summary>
         /// Null until the icon scan has answered, since IconsIfIn does not wait for it.
         /// </summary>
-        public IconIndex Icons => owner.IconsIfIn();
+        public IconIndex? Icons => owner.IconsIfIn();
 
         public IEnumerable<IReadOnlyList<int>> RecipeResults()
         {
@@ -128,15 +125,14 @@ internal sealed partial class GameBrewing : IBrewGame
 
         private Config_Item? ItemRow(int id)
         {
-            Config_Item? item = null;
             var items = config._Config_Item_Dict;
             // Both a missing dictionary and an unknown id give null.
-            return items != null && items.TryGetValue(id, out item) ? item : null;
+            return items != null && items.TryGetValue(id, out var item) ? item : null;
         }
     }
 
     /// <summary>The catalog work waiting for frames to spare, and the one worth showing.</summary>
-    private readonly CatalogCache<(nint Pointer, bool Chinese)> _catalogs = new();
+    private readonly CatalogCache<(nint Pointer, bool IsChinese)> _catalogs = new();
 
     /// <summary>The web icon index once its scan has answered, and the scan while it runs.</summary>
     private IconIndex? _icons;
@@ -160,14 +156,14 @@ internal sealed partial class GameBrewing : IBrewGame
     /// <summary>Copies a game list into a managed one.</summary>
     private static List<int> Ints(Il2CppSystem.Collections.Generic.List<int>? list)
     {
-        var words = new List<int>();
+        var ints = new List<int>();
         // A null list gives an empty list, never null.
-        for (var i = 0; list != null && i < list.Count; i++) words.Add(list[i]);
-        return words;
+        for (var i = 0; list != null && i < list.Count; i++) ints.Add(list[i]);
+        return ints;
     }
 
     /// <summary>Whether the player is on the home map.</summary>
-    private bool IsHome(Il2Agent agents)
+    private bool IsHome(AgentManager agents)
     {
         // A failed check counts as away, so the read answers with the away text.
         try { return agents.IsHomeMap(ExploreSearchStateManager.GetCurrentMapId()); }
@@ -177,8 +173,8 @@ internal sealed partial class GameBrewing : IBrewGame
     /// <summary>Names owners by id, each looked up once rather than once per stack.</summary>
     private sealed class Places
     {
-        private readonly GameConfig _config;
-        private readonly Il2Agent _agents;
+        private readonly ConfigManager _config;
+        private readonly AgentManager _agents;
         private readonly long _roleId;
         private readonly bool _isChinese;
         /// <summary>
@@ -191,7 +187,7 @@ internal sealed partial class GameBrewing : IBrewGame
         /// </summary>
         private readonly Dictionary<long, bool> _setApart = new();
 
-        public Places(GameConfig config, Il2Agent agents, long roleId, bool isChinese)
+        public Places(ConfigManager config, AgentManager agents, long roleId, bool isChinese)
         {
             _config = config;
             _agents = agents;
@@ -204,7 +200,7 @@ internal sealed partial class GameBrewing : IBrewGame
         /// any change of config, agents, role or language makes PlacesFor build a fresh Places,
         /// dropping both caches.
         /// </summary>
-        public bool IsFor(GameConfig config, Il2Agent agents, long roleId, bool isChinese) =>
+        public bool IsFor(ConfigManager config, AgentManager agents, long roleId, bool isChinese) =>
             config.Pointer == _config.Pointer && agents.Pointer == _agents.Pointer && roleId == _roleId && isChinese == _isChinese;
 
         public string Name(long ownerId)
@@ -232,7 +228,7 @@ internal sealed partial class GameBrewing : IBrewGame
         {
             // Null when the owner is not a furniture agent or its config row is missing; Translate
             // also gives null when no translation exists.
-            var furniture = _agents.GetAgent(ownerId)?.TryCast<GameItem>();
+            var furniture = _agents.GetAgent(ownerId)?.TryCast<Furniture>();
             var rows = _config._Config_Furniture_Dict;
             if (furniture == null || rows == null || !rows.TryGetValue(furniture.AgentConfigId, out var row)) return null;
             return GameBrewing.Translate(_config, row?.Name);
@@ -306,7 +302,7 @@ internal sealed partial class GameBrewing : IBrewGame
             _sliceEndsAt = Stopwatch.GetTimestamp() + SliceTicks;
             // Advance answers with a catalog only when the build finishes, so the count is logged
             // once per build.
-            if (_catalogs.Advance(_isSliceSpent) is { } opened) LogBuilt(opened);
+            if (_catalogs.Advance(_isSliceSpent) is { } catalog) LogBuilt(catalog);
         }
         catch (Exception ex) { ReportOnce("catalog", ex); }
     }
@@ -357,7 +353,7 @@ internal sealed partial class GameBrewing : IBrewGame
                 var before = data.ItemCount;
                 // The source owner's stacks of this item before the split, for finding the one
                 // that remains afterwards.
-                var keep = IdsOf(items, fromOwnerId, configId);
+                var idsBefore = IdsOf(items, fromOwnerId, configId);
 
                 // A stack of more than one is split a unit at a time; one that cannot be split moves whole,
                 // if it is no more than what is left to move.
@@ -386,7 +382,7 @@ internal sealed partial class GameBrewing : IBrewGame
                 moved++;
                 // The source stack to follow next is the id it did not hold before the split; when
                 // every id was there before, NewId gives 0 and the next pass looks up stack 0.
-                stack = NewId(IdsOf(items, fromOwnerId, configId), keep);
+                stack = NewId(IdsOf(items, fromOwnerId, configId), idsBefore);
             }
             // One refresh covers all units moved.
             if (moved > 0) Ac_Brew_RefreshBag.SendAction();
@@ -430,7 +426,7 @@ internal sealed partial class GameBrewing : IBrewGame
             // A nonzero code means the game refused; its text is passed on, or the generic refusal
             // when that text is blank.
             if (blocked != 0)
-                return new(0, NonEmpty(GameItem.GetBrewHarvestBlockedText(blocked)) ?? Texts.CollectRefused.Pick(GameLanguage.IsChinese()));
+                return new(0, NonEmpty(Furniture.GetBrewHarvestBlockedText(blocked)) ?? Texts.CollectRefused.Pick(GameLanguage.IsChinese()));
             // The game's answer is the number moved; the refresh is sent only when something
             // moved.
             var moved = barrel.OnBrewHarvest(role);
@@ -528,12 +524,12 @@ internal sealed partial class GameBrewing : IBrewGame
     {
         // Leaving the game drops everything cached for it, so the next game starts fresh.
         if (LoadedGame() is not { } world) { ForgetGame(); return new BrewRead.NoGame(); }
-        var (world1, config, agents, role) = world;
+        var (logicWorld, config, agents, role) = world;
         var isChinese = GameLanguage.IsChinese();
         if (!IsHome(agents)) return new BrewRead.NotReady(Texts.Away.Pick(isChinese));
-        if (world1._ItemManager is not { } items) return new BrewRead.NotReady(Texts.ReadFailed.Pick(isChinese));
+        if (logicWorld._ItemManager is not { } items) return new BrewRead.NotReady(Texts.ReadFailed.Pick(isChinese));
         // Without a time manager the hour is 0.
-        var hour = world1._GameTimeManager?.GetHour() ?? 0;
+        var hour = logicWorld._GameTimeManager?.GetHour() ?? 0;
         var now = UnityEngine.Time.unscaledTime;
         var roleId = role.InstanceId;
         // Barrels reads never look for an open barrel, so they never read contents or preview.
@@ -546,7 +542,7 @@ internal sealed partial class GameBrewing : IBrewGame
         // Begins the sweep for modes that read food; the full branch of ReadFood ends it.
         if (mode != ReadMode.Barrels) _stacks.BeginSweep();
         var nowHour = Furniture.GetBrewNowHour();
-        var contents = new List<Barrel>(barrels.Count);
+        var barrelReads = new List<Barrel>(barrels.Count);
         Furniture? openFurniture = null;
         Barrel? openBarrel = null;
         foreach (var furniture in barrels)
@@ -555,7 +551,7 @@ internal sealed partial class GameBrewing : IBrewGame
             var barrel = ReadBarrel(items, config, furniture, instance, hour, nowHour, places,
                 mode == ReadMode.Full || instance == open);
             if (instance == open) (openFurniture, openBarrel) = (furniture, barrel);
-            contents.Add(barrel);
+            barrelReads.Add(barrel);
         }
         var everything = false;
         var food = mode == ReadMode.Barrels ? [] : ReadFood(items, config, roleId, hour, now, places, openBarrel, mode == ReadMode.Full, out everything);
@@ -564,12 +560,12 @@ internal sealed partial class GameBrewing : IBrewGame
         var rules = everything || _rules == null ? _rules = ReadRules(config) : _rules;
         // The open barrel id and its preview are given only when that id matched a barrel in the
         // list.
-        return new BrewRead.Ready(new Cellar(roleId, rules, catalog, food, contents, openFurniture == null ? null : open,
+        return new BrewRead.Ready(new Cellar(roleId, rules, catalog, food, barrelReads, openFurniture == null ? null : open,
             openFurniture == null ? Mix.None : Preview(openFurniture), StackingUnits.IsPresent));
     }
 
     /// <summary>What the cellar holds, and whether this read is all of it or only what a person is holding.</summary>
-    private List<Stack> ReadFood(ItemManager items, GameConfig config, long roleId, int hour,
+    private List<Stack> ReadFood(ItemManager items, ConfigManager config, long roleId, int hour,
         float now, Places places, Barrel? open, bool isFull, out bool isEverything)
     {
         // The cheap path, taken by screen reads: it reads the bag first and falls to a full read
@@ -606,12 +602,12 @@ internal sealed partial class GameBrewing : IBrewGame
         return stock;
     }
 
-    private static (BattleLogicWorld World, GameConfig Config, Il2Agent Agents, LeadingRole Role)? LoadedGame()
+    private static (BattleLogicWorld World, ConfigManager Config, AgentManager Agents, LeadingRole Role)? LoadedGame()
     {
         // Null while any singleton is missing, and while the world is loading; a missing time
         // manager counts as loaded.
         var world = GameSingleton.Existing<BattleLogicWorld>();
-        var config = GameSingleton.Existing<GameConfig>();
+        var config = GameSingleton.Existing<ConfigManager>();
         var agents = world?._AgentManager;
         var role = agents?.GetLeadingRole();
         if (world == null || config == null || agents == null || role == null) return null;
@@ -655,7 +651,7 @@ internal sealed partial class GameBrewing : IBrewGame
     }
 
     /// <summary>One barrel, with what it is brewing; its contents only when asked, which is the read the sidebar asks.</summary>
-    private Barrel ReadBarrel(ItemManager items, GameConfig config, Furniture furniture, long id,
+    private Barrel ReadBarrel(ItemManager items, ConfigManager config, Furniture furniture, long id,
         int hour, int nowHour, Places places, bool withContents)
     {
         // A furniture without a brew component reads as state 0 with no result, hours or total.
@@ -686,7 +682,7 @@ internal sealed partial class GameBrewing : IBrewGame
     }
 
     /// <summary>Every brewable stack the player can reach, carried or stored, but none in a barrel or set apart.</summary>
-    private List<Stack> ReadStock(ItemManager items, GameConfig config, long roleId, int hour, Places places)
+    private List<Stack> ReadStock(ItemManager items, ConfigManager config, long roleId, int hour, Places places)
     {
         var all = new List<Stack>();
         var owners = items.GetAllAvailableItems(roleId);
@@ -715,7 +711,7 @@ internal sealed partial class GameBrewing : IBrewGame
     }
 
     /// <summary>What a person is carrying, in the order the bag holds it, its prices and its age from the game.</summary>
-    private List<Stack> ReadBag(ItemManager items, GameConfig config, long roleId, int hour, Places places)
+    private List<Stack> ReadBag(ItemManager items, ConfigManager config, long roleId, int hour, Places places)
     {
         // The carried set is the bag's, in its own order, never the cellar.
         var carried = new List<Stack>();
@@ -733,56 +729,56 @@ internal sealed partial class GameBrewing : IBrewGame
     }
 
     /// <summary>Whether the game would put this stack in a barrel.</summary>
-    private bool IsBrewable(ItemData item, GameConfig config) => item._ItemCount_k__BackingField > 0 && RowOf(config, item._ItemConfigId_k__BackingField).CanBrew;
+    private bool IsBrewable(ItemData item, ConfigManager config) => item._ItemCount_k__BackingField > 0 && RowOf(config, item._ItemConfigId_k__BackingField).CanBrew;
 
     /// <summary>One stack with its satiety and morale values from the game, or none when it cannot be brewed.
     /// The hours left are given only for food that spoils.</summary>
-    private Stack? StackOf(ItemData item, GameConfig config, int hour, string place)
+    private Stack? StackOf(ItemData item, ConfigManager config, int hour, string place)
     {
         var count = item._ItemCount_k__BackingField;
         var configId = item._ItemConfigId_k__BackingField;
         if (count <= 0) return null;
-        var (itemData, canBrew, spoils) = RowOf(config, configId);
-        if (!canBrew || itemData == null) return null;
+        var (row, canBrew, spoils) = RowOf(config, configId);
+        if (!canBrew || row == null) return null;
         var instanceId = item._InstanceId_k__BackingField;
         var ownerId = item._OwnerId_k__BackingField;
         var uses = item._UseTimes_k__BackingField;
-        var variant = item._MaxUseTimes_k__BackingField;
+        var maxUses = item._MaxUseTimes_k__BackingField;
         // For example, StartTime 10 and TimeLeft 24 at hour 20 leave 14; food that does not spoil
         // gets null.
         double? hoursLeft = spoils ? item._StartTime_k__BackingField + item._TimeLeft_k__BackingField - hour : null;
         // A remembered stack with the same game state is returned without asking the game for
         // values again.
-        if (_stacks.Find(instanceId, configId, uses, variant, count, ownerId, place, hoursLeft) is { } remembered)
+        if (_stacks.Find(instanceId, configId, uses, maxUses, count, ownerId, place, hoursLeft) is { } remembered)
             return remembered;
-        var consumed = GameItem.GetBrewUseTimes(item, itemData);
+        var consumed = Furniture.GetBrewUseTimes(item, row);
         // Values are per unit times the uses the brew takes; satiety is floored at 0, morale may
         // be negative.
-        var value = Math.Max(0, ItemValueDisplayHelper.GetEffectiveVD(item, itemData, SatietyValue)) * consumed;
-        var spirit = ItemValueDisplayHelper.GetEffectiveVD(item, itemData, MoraleValue) * consumed;
+        var satiety = Math.Max(0, ItemValueDisplayHelper.GetEffectiveVD(item, row, SatietyValue)) * consumed;
+        var morale = ItemValueDisplayHelper.GetEffectiveVD(item, row, MoraleValue) * consumed;
         // Keep stores the stack for later reads and returns it.
-        return _stacks.Keep(configId, uses, variant, new Stack(instanceId, configId, count, ownerId, place, hoursLeft, value, spirit));
+        return _stacks.Keep(configId, uses, maxUses, new Stack(instanceId, configId, count, ownerId, place, hoursLeft, satiety, morale));
     }
 
-    private static Rules ReadRules(GameConfig config)
+    private static Rules ReadRules(ConfigManager config)
     {
         // Every setting falls back to the shipped rules when the game gives no value.
         var shipped = Rules.Shipped;
-        GameItem.GetEffectiveTierThresholds(out var normalAt, out var goodAt);
-        var perBottle = GameItem.GetEffectiveSatietyPerBottle();
+        Furniture.GetEffectiveTierThresholds(out var normalAt, out var goodAt);
+        var perBottle = Furniture.GetEffectiveSatietyPerBottle();
         // The bottle limit is truncated to a whole number and, like the satiety per bottle, only
         // used when above zero.
-        var maxBottles = (int)GameItem.GetBrewSetting("Brew_MaxBottle", shipped.MaxBottles);
+        var maxBottles = (int)Furniture.GetBrewSetting("Brew_MaxBottle", shipped.MaxBottles);
         // Taken from the global setting row's Params2; a missing row gives the shipped value.
         var hourPerSatiety = config.TryGet_Config_GlobalSetting("Brew_HourPerSatiety")?.Params2;
         return new Rules(normalAt, goodAt,
             perBottle > 0 ? perBottle : shipped.PerBottle,
             maxBottles > 0 ? maxBottles : shipped.MaxBottles,
-            GameItem.GetBrewSetting("Brew_MinSatiety", (float)shipped.MinSatiety),
-            GameItem.GetBrewSetting("Brew_HourBase", (float)shipped.HourBase),
+            Furniture.GetBrewSetting("Brew_MinSatiety", (float)shipped.MinSatiety),
+            Furniture.GetBrewSetting("Brew_HourBase", (float)shipped.HourBase),
             hourPerSatiety ?? shipped.HourPerSatiety,
-            GameItem.GetBrewSetting("Brew_HourMax", (float)shipped.HourMax),
-            GameItem.GetBrewTalentRatio(SpeedTalent));
+            Furniture.GetBrewSetting("Brew_HourMax", (float)shipped.HourMax),
+            Furniture.GetBrewTalentRatio(SpeedTalent));
     }
 
     /// <summary>
@@ -790,7 +786,7 @@ internal sealed partial class GameBrewing : IBrewGame
     /// </summary>
     private const string SpeedTalent = "Buff/AE_BrewSpeedUp";
 
-    private Catalog? CatalogFor(GameConfig config, Furniture? barrel, bool isChinese, ReadMode mode)
+    private Catalog? CatalogFor(ConfigManager config, Furniture? barrel, bool isChinese, ReadMode mode)
     {
         // A new config object or a language switch gives a new key and therefore a new catalog.
         var key = (config.Pointer, isChinese);
@@ -804,14 +800,14 @@ internal sealed partial class GameBrewing : IBrewGame
             // nothing, the loop waits on the icon scan, if any, before asking again.
             while (_catalogs.IsBuilding)
             {
-                if (_catalogs.Advance(() => false) is { } land) { LogBuilt(land); return land; }
+                if (_catalogs.Advance(() => false) is { } finished) { LogBuilt(finished); return finished; }
                 _iconScan?.Wait();
             }
         }
         return built;
     }
 
-    private Func<CatalogBuild> BuildStarter(GameConfig config, Furniture? barrel) =>
+    private Func<CatalogBuild> BuildStarter(ConfigManager config, Furniture? barrel) =>
         () =>
         {
             // The icon scan starts with the first catalog build.
@@ -822,12 +818,12 @@ internal sealed partial class GameBrewing : IBrewGame
     private void LogBuilt(Catalog catalog) => _log($"read {catalog.Ingredients.Count} brewable foods and {catalog.Drinks.Count} drinks");
 
     /// <summary>The icon index once its scan has finished; none while it still runs.</summary>
-    private IconIndex IconsIfIn()
+    private IconIndex? IconsIfIn()
     {
         if (_icons != null) return _icons;
         _iconScan ??= WebIcons.StartScan();
         // Returns null while the scan still runs.
-        if (!_iconScan.IsCompleted) return null!;
+        if (!_iconScan.IsCompleted) return null;
         IconIndex icons;
         string note;
         // A failed or cancelled scan leaves an empty index, so icons are not asked again, and its
@@ -843,7 +839,7 @@ internal sealed partial class GameBrewing : IBrewGame
         return _icons;
     }
 
-    private Places PlacesFor(GameConfig config, Il2Agent agents, long roleId, bool isChinese) =>
+    private Places PlacesFor(ConfigManager config, AgentManager agents, long roleId, bool isChinese) =>
         _places is { } cached && cached.IsFor(config, agents, roleId, isChinese)
             ? cached : _places = new Places(config, agents, roleId, isChinese);
 
@@ -889,14 +885,14 @@ internal sealed partial class GameBrewing : IBrewGame
         // The cost pool test comes first; furniture is looked up only when it fails, and with no
         // world no furniture matches.
         if (ItemManager.IsExcludedFromCostPool(ownerId)) return true;
-        var furniture = GameSingleton.Existing<BattleLogicWorld>()?._AgentManager?.GetAgent(ownerId)?.TryCast<GameItem>();
+        var furniture = GameSingleton.Existing<BattleLogicWorld>()?._AgentManager?.GetAgent(ownerId)?.TryCast<Furniture>();
         return IsNeighborBasket(furniture) || IsStove(furniture);
     }
 
     /// <summary>Whether a furniture cooks.</summary>
-    private static bool IsStove(GameItem? furniture) => furniture != null && AgentTools.GetAgentComponent<CookingComponent>(furniture) != null;
+    private static bool IsStove(Furniture? furniture) => furniture != null && AgentTools.GetAgentComponent<CookingComponent>(furniture) != null;
 
-    private static bool IsNeighborBasket(GameItem? furniture)
+    private static bool IsNeighborBasket(Furniture? furniture)
     {
         // A basket id of 0 or less means no furniture counts as a basket.
         var basketId = NeighborRules.GetBasketFurnitureId();
@@ -906,7 +902,7 @@ internal sealed partial class GameBrewing : IBrewGame
     /// <summary>
     /// Null when agents are missing, the id is unknown or the agent is not furniture.
     /// </summary>
-    private static GameItem? FurnitureOf(Il2Agent? agents, long furnitureId) => agents?.GetAgent(furnitureId)?.TryCast<GameItem>();
+    private static Furniture? FurnitureOf(AgentManager? agents, long furnitureId) => agents?.GetAgent(furnitureId)?.TryCast<Furniture>();
 
     private int PressCount(string operation, Func<int> press)
     {
@@ -929,13 +925,13 @@ internal sealed partial class GameBrewing : IBrewGame
     private enum ReadMode { Full, Screen, Barrels }
 
     /// <summary>The game's own name for an item, with its own rules for where that name was written.</summary>
-    private static string ItemName(GameConfig config, Config_Item item) => Translate(config, item.ItemName) ?? NonEmpty(item.ItemName_Local) ?? NonEmpty(item.ItemName) ?? $"Item {item.ID}";
+    private static string ItemName(ConfigManager config, Config_Item item) => Translate(config, item.ItemName) ?? NonEmpty(item.ItemName_Local) ?? NonEmpty(item.ItemName) ?? $"Item {item.ID}";
 
     /// <summary>An item's web icon if it has one, falling back to its inventory icon.</summary>
     private static string? IconName(Config_Item item) => NonEmpty(item.WebIcon) ?? NonEmpty(item.Icon);
 
     /// <summary>The item's text in the player's language, which is not always what its own row shows.</summary>
-    private static string? Translate(GameConfig config, string? key)
+    private static string? Translate(ConfigManager config, string? key)
     {
         // Empty keys give null so callers move on to their next choice.
         if (string.IsNullOrEmpty(key)) return null;
