@@ -342,14 +342,13 @@ public static class BrewView
                 continue;
             }
 
-            // KeepsTop is cast to int? so both branches share a type; a null from ToReach leaves
-            // the ingredient out.
+            // A null from ToReach leaves the ingredient out.
             var more = keeps
-                ? (int?)BrewMath.KeepsTop(rules, mix, ingredient.Sat, ingredient.Mood)
+                ? BrewMath.KeepsTop(rules, mix, ingredient.Sat, ingredient.Mood)
                 : BrewMath.ToReach(rules, mix, ingredient.Sat, ingredient.Mood, tier);
-            if (more is { } bottles)
+            if (more is { } units)
             {
-                json.WriteNumber(Id(ingredient.Id), bottles);
+                json.WriteNumber(Id(ingredient.Id), units);
             }
         }
 

@@ -34,14 +34,14 @@ public static class BrewWarmUp
         Catalog catalog = MadeUpCatalog();
         Rules rules = Rules.Shipped;
 
-        // Owner 1 gets the Bag place and Chest gets the Chest place; the last berry has zero hours
+        // Role gets the Bag place and Chest gets the Chest place; the last berry has zero hours
         // left and the potato has no hours given.
         var spares = new List<Stack>
         {
-            Of(catalog, 1, Berry, 25, 1, hours: 40),
+            Of(catalog, 1, Berry, 25, Role, hours: 40),
             Of(catalog, 2, Mushroom, 25, Chest, hours: 30),
             Of(catalog, 3, Potato, 12, Chest),
-            Of(catalog, 4, Berry, 3, 1, hours: 0),
+            Of(catalog, 4, Berry, 3, Role, hours: 0),
         };
 
         // Two barrels: idle with a load in, already fermenting — both echo arms.
@@ -58,18 +58,18 @@ public static class BrewWarmUp
         };
 
         var cellar = new Cellar(
-            1, rules, catalog, spares, barrels, BarrelId, mix, true);
+            Role, rules, catalog, spares, barrels, BarrelId, mix, true);
 
         var extras = new BrewExtras(new HashSet<long> { 701 }, true);
 
-        // One plan per input count, over the spares and what the barrel holds.
+        // One plan per tier, over the spares and what the barrel holds.
         var available = new List<Stack>(spares);
         available.AddRange(held);
         int plans = 0;
-        // Inputs run 0, 1 and 2, and only non-null plans count, so plans ends between 0 and 3.
-        for (int inputs = 0; inputs < 3; inputs++)
+        // Tiers run 0, 1 and 2, and only non-null plans count, so plans ends between 0 and 3.
+        for (int tier = 0; tier < 3; tier++)
         {
-            if (Planner.For(rules, available, inputs, isSpoilingFirst: true, canSplit: true) is not null)
+            if (Planner.For(rules, available, tier, isSpoilingFirst: true, canSplit: true) is not null)
                 plans++;
         }
 
@@ -95,7 +95,7 @@ public static class BrewWarmUp
         feed.Send(cellar with { CanSplit = false }, extras with { IsSpoilingFirst = false });
         feed.Send(null, extras); // leaving the menu
 
-        StatePrint.OfHeld(spares, 1, barrels[0]);
+        StatePrint.OfHeld(spares, Role, barrels[0]);
 
         var memo = new StackMemo();
         memo.BeginSweep();
@@ -118,7 +118,7 @@ public static class BrewWarmUp
     {
         Ingredient food = catalog.Ingredients[item];
         // Satiety and mood come from the catalog entry, so each stack carries its food's numbers.
-        return new Stack(instance, item, count, owner, owner == 1 ? "Bag" : "Chest",
+        return new Stack(instance, item, count, owner, owner == Role ? "Bag" : "Chest",
             hours, food.Sat, food.Mood);
     }
 

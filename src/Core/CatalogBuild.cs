@@ -34,17 +34,17 @@ public sealed class CatalogBuild
         var asks = new int[drinkIds.Count];
         for (int i = 0; i < drinkIds.Count; i++) uses[i] = new List<Use>();
 
-        // What each drink is good for — every step that produces it, in the shape it is made.
-        foreach (var (makes, needs) in _tables.Productions())
+        // What each drink is good for — every step that takes it, with what else that step takes.
+        foreach (var (materials, products) in _tables.Productions())
         {
             for (int i = 0; i < drinkIds.Count; i++)
             {
                 int id = drinkIds[i];
-                // A production counts only when it needs something. Its first need becomes the use
-                // and its other outputs the companions, so makes [202, 205] with needs [301] gives
-                // drink 202 a Use(301, [205]).
-                if (needs.Count > 0 && makes.Contains(id))
-                    uses[i].Add(new Use(needs[0], makes.Where(x => x != id).ToList()));
+                // A production counts only when it makes something. Its first product becomes the
+                // use and its other materials the companions, so materials [202, 205] making [301]
+                // gives drink 202 a Use(301, [205]).
+                if (products.Count > 0 && materials.Contains(id))
+                    uses[i].Add(new Use(products[0], materials.Where(x => x != id).ToList()));
             }
             yield return true;
         }
@@ -101,18 +101,18 @@ public sealed class CatalogBuild
                 food.LifeHours);
         }
 
-        var named2 = new Dictionary<int, (string Name, string? Icon)>();
-        foreach (var (id, info) in named) named2[id] = (info.Name, icons.Resolve(info.Icon));
+        var items = new Dictionary<int, (string Name, string? Icon)>();
+        foreach (var (id, info) in named) items[id] = (info.Name, icons.Resolve(info.Icon));
         var drinks = new List<Drink>();
         for (int i = 0; i < drinkIds.Count; i++)
         {
             // Every drink id was named in the third pass, so this lookup finds it.
-            var info = named2[drinkIds[i]];
+            var info = items[drinkIds[i]];
             drinks.Add(new Drink(i, drinkIds[i], info.Name, info.Icon,
                 descriptions[i], uses[i], asks[i]));
         }
         // Result is set before the last yield, so it is non-null once the enumeration ends.
-        Result = new Catalog(ingredients, drinks, named2);
+        Result = new Catalog(ingredients, drinks, items);
         yield return true;
     }
 

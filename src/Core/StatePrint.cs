@@ -43,21 +43,21 @@ public static class StatePrint
         print.Add(cellar.Barrels.Count);
         for (var n = 0; n < cellar.Barrels.Count; n++)
         {
-            var box = cellar.Barrels[n];
-            // OpenId is nullable, so with no open barrel this is false for every box. Only the
+            var barrel = cellar.Barrels[n];
+            // OpenId is nullable, so with no open barrel this is false for every barrel. Only the
             // open barrel's contents are ever added.
-            var isOpen = box.FurnitureId == cellar.OpenId;
-            print.Add(box.FurnitureId);
-            print.Add(box.Name);
-            print.Add((int)box.State);
-            print.Add(box.IsLocked ? 1 : 0);
-            print.Add(box.ResultItemId);
-            print.Add(box.ResultCount);
-            print.Add(box.RemainHours);
-            print.Add(box.TotalHours);
-            print.Add(extras.Again.Contains(box.FurnitureId) ? 1 : 0);
+            var isOpen = barrel.FurnitureId == cellar.OpenId;
+            print.Add(barrel.FurnitureId);
+            print.Add(barrel.Name);
+            print.Add((int)barrel.State);
+            print.Add(barrel.IsLocked ? 1 : 0);
+            print.Add(barrel.ResultItemId);
+            print.Add(barrel.ResultCount);
+            print.Add(barrel.RemainHours);
+            print.Add(barrel.TotalHours);
+            print.Add(extras.Again.Contains(barrel.FurnitureId) ? 1 : 0);
             print.Add(isOpen ? 1 : 0);
-            if (isOpen) AddStacks(ref print, box.Contents);
+            if (isOpen) AddStacks(ref print, barrel.Contents);
         }
 
         return print.Value;
