@@ -5,7 +5,7 @@
 namespace BrewingHub.Core;
 
 /// <summary>
-/// When the level-1 full read is due, as a clock — kept apart from the read itself.
+/// When the full read is due, as a clock — kept apart from the read itself.
 /// </summary>
 public sealed class FullReadClock
 {
@@ -20,7 +20,7 @@ public sealed class FullReadClock
     }
 
     /// <summary>
-    /// Whether a level-1 full read is due at <paramref name="now"/>: always after the hour
+    /// Whether a full read is due at <paramref name="now"/>: always after the hour
     /// changed, otherwise once the interval since the last read has passed.
     /// </summary>
     public bool IsDue(double now, int hour)

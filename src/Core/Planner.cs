@@ -31,7 +31,7 @@ public static class Planner
 
     /// What to brew out of the stock on hand, best first, one stack at a time.
     ///
-    /// Only stacks whose Sations still count, spoiled ones are wasted: a brew
+    /// Only stacks whose satiety still counts, spoiled ones are wasted: a brew
     /// under-charged looks right and comes out worse, so it is never planned.
     /// Spoiling-first stacks are tried first, or last when the rule is to keep
     /// them; among those, what closes the most of a bottle goes first. With
