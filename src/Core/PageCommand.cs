@@ -42,13 +42,13 @@ public abstract record PageCommand
     /// <c>slmod|brewinghub|ready</c>            page initialised
     /// <c>slmod|brewinghub|noscript</c>         the page's scripts never ran
     /// <c>slmod|brewinghub|focus|0&#124;1</c>     a search input lost/gained keyboard focus
-    /// <c>slmod|brewinghub|load|N</c>           open the page on tab N (0 to 2)
-    /// <c>slmod|brewinghub|add|ID</c>           add a card to the pending batch
-    /// <c>slmod|brewinghub|remove|ID</c>        take a card back off the pending batch
-    /// <c>slmod|brewinghub|empty</c>            empty every basket whose batch is full
-    /// <c>slmod|brewinghub|collect|N</c>        collect a SPECIFIC apparatus
-    /// <c>slmod|brewinghub|collectagain</c>     one more Automatic collect
-    /// <c>slmod|brewinghub|rebrew|N|0&#124;1</c>   a card's Repeat switch
+    /// <c>slmod|brewinghub|load|N</c>           load the open barrel for drink tier N (0 to 2)
+    /// <c>slmod|brewinghub|add|ID</c>           add one unit of item ID to the open barrel
+    /// <c>slmod|brewinghub|remove|ID</c>        take one unit of item ID out of the open barrel
+    /// <c>slmod|brewinghub|empty</c>            empty the open barrel into the bag
+    /// <c>slmod|brewinghub|collect|N</c>        collect a SPECIFIC barrel
+    /// <c>slmod|brewinghub|collectagain</c>     collect the open barrel and brew the same again
+    /// <c>slmod|brewinghub|rebrew|N|0&#124;1</c>   a barrel's brew-again switch
     /// 
     /// The verb is matched EXACTLY rather than as a prefix: slmod|brewinghub|load|2 must
     /// not also decode as load|2|junk.
@@ -85,13 +85,13 @@ public abstract record PageCommand
             ("ready", 1)       => new Ready(),
             ("noscript", 1)    => new NoScript(),
             ("focus", 2) when IsSwitch(parts[1]) => new Focus(parts[1] == "1"),
-            // Open the page on a tab.
+            // Load the open barrel for a drink tier.
             ("load", 2) when TryTier(parts[1], out var tier) => new Load(tier),
             ("add", 2) when TryId(parts[1], out var add) => new Add(add),
             ("remove", 2) when TryId(parts[1], out var remove) => new Remove(remove),
-            // Empty EVERY basket whose pending batch is full. No id is sent.
+            // Empty the open barrel. No id is sent.
             ("empty", 1) => new Empty(),
-            // Collect a SPECIFIC apparatus, named by its furniture id.
+            // Collect a SPECIFIC barrel, named by its furniture id.
             ("collect", 2) when TryLongId(parts[1], out var collectId) => new Collect(collectId),
             ("collectagain", 1) => new CollectAgain(),
             ("rebrew", 3) when TryLongId(parts[1], out var id) && IsSwitch(parts[2]) => new Rebrew(id, parts[2] == "1"),
@@ -104,7 +104,7 @@ public abstract record PageCommand
     /// </summary>
     private static bool IsSwitch(string text) => text is "0" or "1";
 
-    /// <summary>A tab index from 0 to 2.</summary>
+    /// <summary>A drink tier from 0 to 2.</summary>
     private static bool TryTier(string text, out int tier) =>
         int.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out tier) && tier is >= 0 and <= 2;
 
@@ -141,38 +141,38 @@ public abstract record PageCommand
     public sealed record Focus(bool IsTyping) : PageCommand;
 
     /// <summary>
-    /// Open the page on a tab, 0 to 2.
+    /// Load the open barrel for a drink tier, 0 to 2.
     /// </summary>
     public sealed record Load(int Tier) : PageCommand;
 
     /// <summary>
-    /// Add a card to the pending batch.
+    /// Add one unit of an item to the open barrel.
     /// </summary>
     public sealed record Add(int ItemId) : PageCommand;
 
-    /// <summary>Take a pending card back off the batch.</summary>
+    /// <summary>Take one unit of an item back out of the open barrel.</summary>
     public sealed record Remove(int ItemId) : PageCommand;
 
     /// <summary>
-    /// Empty every basket whose pending batch is full.
+    /// Empty the open barrel into the bag.
     /// </summary>
     public sealed record Empty : PageCommand;
 
     /// <summary>
-    /// Collect the apparatus a furniture id names.
+    /// Collect the barrel a furniture id names.
     /// 
     /// Distinct from <see cref="Empty"/> deliberately: Empty names no
-    /// instance, whereas Collect names exactly the one the player chose.
+    /// barrel, whereas Collect names exactly the one the player chose.
     /// </summary>
     public sealed record Collect(long FurnitureId) : PageCommand;
 
     /// <summary>
-    /// One more Automatic collect.
+    /// Collect the open barrel and brew the same again.
     /// </summary>
     public sealed record CollectAgain : PageCommand;
 
     /// <summary>
-    /// Set a card's repeat switch.
+    /// Set a barrel's brew-again switch.
     /// </summary>
     public sealed record Rebrew(long FurnitureId, bool IsOn) : PageCommand;
 }
